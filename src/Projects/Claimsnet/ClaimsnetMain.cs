@@ -39,6 +39,7 @@ namespace WebEcs
 			}
 			WriteCaptureFile("Initializing Web Script",0);
 			webScript = new WebScript();
+			webScript.InitializeWebScript();
 			if (!Directory.Exists(webScript.sUploadDirectory))
 				Directory.CreateDirectory(webScript.sUploadDirectory);
 			
@@ -431,7 +432,7 @@ namespace WebEcs
 				WriteActivityFile("Attempting to download report file '" + sFilename + "'");
 				WriteCaptureFile("Attempting to download report file '" + sFilename + "'",0);
 
-				if (IeVersion >= 9)
+				if (iIeVersion >= 9)
 				{
 					ieDriver.NavigateToUrl(fdFile.FileViewLink, true);
 					Thread.Sleep(1000);
