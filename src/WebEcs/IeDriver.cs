@@ -117,11 +117,11 @@ namespace WebEcs
 			return null;
 		}
 		/// <summary>
-		/// Element of the document with the tag whose attribute holds sValue (or whose text does, for "innerText")
+		/// Element with the tag whose attribute holds sValue (or whose text does, for "innerText"), null where none
 		/// </summary>
-		private IHTMLElement FindElement(IHTMLDocument2 hd2, string sTag, string sAttribute, string sValue)
+		private IHTMLElement FindElement(IEnumerable ienElements, string sTag, string sAttribute, string sValue)
 		{
-			foreach (IHTMLElement ih in hd2.all)
+			foreach (IHTMLElement ih in ienElements)
 			{
 				string sFound = sAttribute == "innerText" ? ih.innerText.Trim() : Convert.ToString(ih.getAttribute(sAttribute, 0));
 				if ((sTag == null || ih.tagName == sTag) && sFound == sValue)
@@ -130,18 +130,29 @@ namespace WebEcs
 			return null;
 		}
 		/// <summary>
-		/// Element named sName in the first frame of the list that holds it; frames that are not there are passed over
+		/// The elements of the frames of the list, frame by frame; frames that are not there are passed over
 		/// </summary>
-		private IHTMLElement FindElementInFrameList(ArrayList alFrameList, string sName)
+		private ArrayList GetElementsInFrameList(ArrayList alFrameList)
 		{
+			ArrayList alElements = new ArrayList();
 			foreach (string sFrameName in alFrameList)
 			{
 				IHTMLDocument2 hd2 = GetDocument2FromFrame(sFrameName);
-				IHTMLElement ih = hd2 == null ? null : FindElement(hd2, null, "name", sName);
-				if (ih != null)
-					return ih;
+				if (hd2 != null)
+					foreach (IHTMLElement ih in hd2.all)
+						alElements.Add(ih);
 			}
-			throw new Exception("Element '" + sName + "' not found in frames " + string.Join(",", alFrameList.ToArray()));
+			return alElements;
+		}
+		/// <summary>
+		/// Element named sName in the first frame of the list that holds it
+		/// </summary>
+		private IHTMLElement FindElementInFrameList(ArrayList alFrameList, string sName)
+		{
+			IHTMLElement ih = FindElement(GetElementsInFrameList(alFrameList), null, "name", sName);
+			if (ih == null)
+				throw new Exception("Element '" + sName + "' not found in frames " + string.Join(",", alFrameList.ToArray()));
+			return ih;
 		}
 		private void ClickElement(IHTMLElement ih, bool bWait)
 		{
@@ -156,7 +167,7 @@ namespace WebEcs
 		/// </summary>
 		public bool ClickLink(string sText, bool bWait)
 		{
-			IHTMLElement ih = FindElement((IHTMLDocument2)ieBrowser.Document, "A", "innerText", sText);
+			IHTMLElement ih = FindElement(((IHTMLDocument2)ieBrowser.Document).all, "A", "innerText", sText);
 			if (ih == null)
 				return false;
 			ClickElement(ih, bWait);
@@ -167,7 +178,7 @@ namespace WebEcs
 		/// </summary>
 		public bool ClickLinkInFrame(string sFrameName, string sHref, bool bWait)
 		{
-			IHTMLElement ih = FindElement(GetDocument2FromFrame(sFrameName), "A", "href", sHref);
+			IHTMLElement ih = FindElement(GetDocument2FromFrame(sFrameName).all, "A", "href", sHref);
 			if (ih == null)
 				return false;
 			ClickElement(ih, bWait);
@@ -178,26 +189,23 @@ namespace WebEcs
 		/// </summary>
 		public void SetEditBoxValue(string sName, string sValue)
 		{
-			FindElement((IHTMLDocument2)ieBrowser.Document, null, "name", sName).setAttribute("value", sValue, 0);
+			FindElement(((IHTMLDocument2)ieBrowser.Document).all, null, "name", sName).setAttribute("value", sValue, 0);
 		}
 		/// <summary>
 		/// Clicks the button named sName in the page
 		/// </summary>
 		public void ClickButton(string sName, bool bWait)
 		{
-			ClickElement(FindElement((IHTMLDocument2)ieBrowser.Document, null, "name", sName), bWait);
+			ClickElement(FindElement(((IHTMLDocument2)ieBrowser.Document).all, null, "name", sName), bWait);
 		}
 		/// <summary>
 		/// True when a frame of the list shows sMessage
 		/// </summary>
 		public bool CheckFrameListForMessage(ArrayList alFrameList, string sMessage)
 		{
-			foreach (string sFrameName in alFrameList)
-			{
-				IHTMLDocument2 hd2 = GetDocument2FromFrame(sFrameName);
-				if (hd2 != null && hd2.body != null && hd2.body.innerText.IndexOf(sMessage) >= 0)
+			foreach (IHTMLElement ih in GetElementsInFrameList(alFrameList))
+				if (ih.tagName == "BODY" && ih.innerText.IndexOf(sMessage) >= 0)
 					return true;
-			}
 			return false;
 		}
 		/// <summary>
@@ -246,17 +254,11 @@ namespace WebEcs
 		/// </summary>
 		public string GetBoldTextFromTableDataInFrameList(ArrayList alFrameList, string sMessage)
 		{
-			foreach (string sFrameName in alFrameList)
-			{
-				IHTMLDocument2 hd2 = GetDocument2FromFrame(sFrameName);
-				if (hd2 == null)
-					continue;
-				foreach (IHTMLElement ih in hd2.all)
-					if (ih.tagName == "TD" && ih.innerText.IndexOf(sMessage) >= 0)
-						foreach (IHTMLElement ihBold in (IHTMLElementCollection)ih.all)
-							if (ihBold.tagName == "B" || ihBold.tagName == "STRONG")
-								return ihBold.innerText.Trim();
-			}
+			foreach (IHTMLElement ih in GetElementsInFrameList(alFrameList))
+				if (ih.tagName == "TD" && ih.innerText.IndexOf(sMessage) >= 0)
+					foreach (IHTMLElement ihBold in (IHTMLElementCollection)ih.all)
+						if (ihBold.tagName == "B" || ihBold.tagName == "STRONG")
+							return ihBold.innerText.Trim();
 			return "";
 		}
 		/// <summary>
@@ -265,33 +267,27 @@ namespace WebEcs
 		/// </summary>
 		public void GetFileNamesAndLinksFromMultiTableInFrameList(ArrayList alFrameList, Hashtable htFileLinks)
 		{
-			foreach (string sFrameName in alFrameList)
+			foreach (IHTMLElement ihRow in GetElementsInFrameList(alFrameList))
 			{
-				IHTMLDocument2 hd2 = GetDocument2FromFrame(sFrameName);
-				if (hd2 == null)
+				if (ihRow.tagName != "TR")
 					continue;
-				foreach (IHTMLElement ihRow in hd2.all)
+				string sFileName = null;
+				Hashtable htLinks = new Hashtable();
+				foreach (IHTMLElement ih in (IHTMLElementCollection)ihRow.all)
 				{
-					if (ihRow.tagName != "TR")
-						continue;
-					string sFileName = null;
-					Hashtable htLinks = new Hashtable();
-					foreach (IHTMLElement ih in (IHTMLElementCollection)ihRow.all)
-					{
-						if (ih.tagName == "TD" && sFileName == null)
-							sFileName = ih.innerText.Trim();
-						if (ih.tagName == "A")
-							htLinks[ih.innerText.Trim()] = Convert.ToString(ih.getAttribute("href", 0));
-					}
-					if (sFileName == null || htLinks["View"] == null || htLinks["Download"] == null || htLinks["Delete"] == null)
-						continue;
-					DownloadFileData fdFile = new DownloadFileData();
-					fdFile.FileViewLink = (string)htLinks["View"];
-					fdFile.FileDownloadLink = (string)htLinks["Download"];
-					fdFile.FileDeleteLink = (string)htLinks["Delete"];
-					htFileLinks[sFileName] = fdFile;
-					WriteCaptureLogMessage("Found report file '" + sFileName + "'", 0);
+					if (ih.tagName == "TD" && sFileName == null)
+						sFileName = ih.innerText.Trim();
+					if (ih.tagName == "A")
+						htLinks[ih.innerText.Trim()] = Convert.ToString(ih.getAttribute("href", 0));
 				}
+				if (sFileName == null || htLinks["View"] == null || htLinks["Download"] == null || htLinks["Delete"] == null)
+					continue;
+				DownloadFileData fdFile = new DownloadFileData();
+				fdFile.FileViewLink = (string)htLinks["View"];
+				fdFile.FileDownloadLink = (string)htLinks["Download"];
+				fdFile.FileDeleteLink = (string)htLinks["Delete"];
+				htFileLinks[sFileName] = fdFile;
+				WriteCaptureLogMessage("Found report file '" + sFileName + "'", 0);
 			}
 		}
 		/// <summary>
