@@ -13,7 +13,7 @@ namespace WebEcs.Tests
 	/// <summary>
 	/// Runs Claimsnet.exe, as the README starts it, against the website stand-in
 	/// </summary>
-	public class ClaimsnetTests
+	public class ClaimsnetTests : IDisposable
 	{
 		private const string ACTIVITY_FILE = "c:\\norrimex\\ecs\\WebEcsActivity.txt";
 		private const string IE_KEY = "SOFTWARE\\Microsoft\\Internet Explorer";
@@ -30,6 +30,10 @@ namespace WebEcs.Tests
 			Directory.CreateDirectory(Path.Combine(sFolder, "site", "Deleted"));
 			File.WriteAllText(Path.Combine(sFolder, "c:\\norrimex\\ecs\\Claimsnet\\ClaimsnetScript.ccs"), "<ClaimsnetScript><Url>http://127.0.0.1:"
 				+ iPort + "/services/</Url><UploadDirectory>up/</UploadDirectory><DownloadDirectory>down/</DownloadDirectory></ClaimsnetScript>");
+		}
+		public void Dispose()
+		{
+			Directory.Delete(sFolder, true);
 		}
 		private string Read(string sFile)
 		{
