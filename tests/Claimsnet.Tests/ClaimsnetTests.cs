@@ -44,10 +44,14 @@ namespace WebEcs.Tests
 			new ClaimsnetSite.ClaimsnetSite(iPort, Path.Combine(sFolder, "site"), "user", "secret");
 			File.WriteAllText(Path.Combine(sFolder, "c:\\norrimex\\ecs\\WebEcsStartup.ccs"),
 				"<WebEcsStartup><Username>user</Username><Password>" + sPassword + "</Password>" + sStartup + "</WebEcsStartup>");
+			RunClaimsnet(300000);
+		}
+		private void RunClaimsnet(int iMilliseconds)
+		{
 			ProcessStartInfo psiAgent = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Claimsnet.exe") + "\"");
 			psiAgent.WorkingDirectory = sFolder;
 			psiAgent.UseShellExecute = false;
-			Assert.True(Process.Start(psiAgent).WaitForExit(300000));
+			Assert.True(Process.Start(psiAgent).WaitForExit(iMilliseconds));
 		}
 		private void RunDownload()
 		{
@@ -67,10 +71,7 @@ namespace WebEcs.Tests
 		[Fact]
 		public void UnreachableUrlIsLoggedAndTheAgentEnds()
 		{
-			ProcessStartInfo psiAgent = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Claimsnet.exe") + "\"");
-			psiAgent.WorkingDirectory = sFolder;
-			psiAgent.UseShellExecute = false;
-			Assert.True(Process.Start(psiAgent).WaitForExit(60000));
+			RunClaimsnet(60000);
 			Assert.Contains("could not be retrieved", Read(ACTIVITY_FILE));
 			Assert.Equal("WebEcsCapture", XDocument.Parse(Read("c:\\norrimex\\ecs\\WebEcsCapture.xml")).Root.Name);
 			Assert.Equal("down/", Registry.GetValue("HKEY_CURRENT_USER\\Software\\Microsoft\\Internet Explorer\\Main", "Default Download Directory", null));
