@@ -123,7 +123,7 @@ namespace WebEcs
 		{
 			foreach (IHTMLElement ih in ienElements)
 			{
-				string sFound = sAttribute == "innerText" ? ih.innerText.Trim() : Convert.ToString(ih.getAttribute(sAttribute, 0));
+				string sFound = sAttribute == "innerText" ? (ih.innerText ?? "").Trim() : Convert.ToString(ih.getAttribute(sAttribute, 0));
 				if ((sTag == null || ih.tagName == sTag) && sFound == sValue)
 					return ih;
 			}
@@ -204,7 +204,7 @@ namespace WebEcs
 		public bool CheckFrameListForMessage(ArrayList alFrameList, string sMessage)
 		{
 			foreach (IHTMLElement ih in GetElementsInFrameList(alFrameList))
-				if (ih.tagName == "BODY" && ih.innerText.IndexOf(sMessage) >= 0)
+				if (ih.tagName == "BODY" && (ih.innerText ?? "").IndexOf(sMessage) >= 0)
 					return true;
 			return false;
 		}
@@ -216,7 +216,7 @@ namespace WebEcs
 			IHTMLElement ihDropBox = FindElementInFrameList(alFrameList, sName);
 			foreach (IHTMLElement ihOption in (IHTMLElementCollection)ihDropBox.all)
 			{
-				if (ihOption.tagName == "OPTION" && ihOption.innerText.Trim() == sOptionText)
+				if (ihOption.tagName == "OPTION" && (ihOption.innerText ?? "").Trim() == sOptionText)
 				{
 					WriteCaptureLogMessage("Selecting option '" + sOptionText + "' of '" + sName + "'", 0);
 					object oValue = ihOption.getAttribute("value", 0);
@@ -255,10 +255,10 @@ namespace WebEcs
 		public string GetBoldTextFromTableDataInFrameList(ArrayList alFrameList, string sMessage)
 		{
 			foreach (IHTMLElement ih in GetElementsInFrameList(alFrameList))
-				if (ih.tagName == "TD" && ih.innerText.IndexOf(sMessage) >= 0)
+				if (ih.tagName == "TD" && (ih.innerText ?? "").IndexOf(sMessage) >= 0)
 					foreach (IHTMLElement ihBold in (IHTMLElementCollection)ih.all)
 						if (ihBold.tagName == "B" || ihBold.tagName == "STRONG")
-							return ihBold.innerText.Trim();
+							return (ihBold.innerText ?? "").Trim();
 			return "";
 		}
 		/// <summary>
@@ -276,9 +276,9 @@ namespace WebEcs
 				foreach (IHTMLElement ih in (IHTMLElementCollection)ihRow.all)
 				{
 					if (ih.tagName == "TD" && sFileName == null)
-						sFileName = ih.innerText.Trim();
+						sFileName = (ih.innerText ?? "").Trim();
 					if (ih.tagName == "A")
-						htLinks[ih.innerText.Trim()] = Convert.ToString(ih.getAttribute("href", 0));
+						htLinks[(ih.innerText ?? "").Trim()] = Convert.ToString(ih.getAttribute("href", 0));
 				}
 				if (sFileName == null || htLinks["View"] == null || htLinks["Download"] == null || htLinks["Delete"] == null)
 					continue;
@@ -296,7 +296,7 @@ namespace WebEcs
 		public void CreateTextFileFromDocumentTrimed(string sFileName, string sTrim)
 		{
 			IHTMLDocument2 hd2 = (IHTMLDocument2)ieBrowser.Document;
-			File.WriteAllText(sFileName, hd2.body.innerText.Trim(sTrim.ToCharArray()));
+			File.WriteAllText(sFileName, (hd2.body.innerText ?? "").Trim(sTrim.ToCharArray()));
 		}
 	}
 }

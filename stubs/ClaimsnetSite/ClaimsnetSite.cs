@@ -74,7 +74,7 @@ namespace ClaimsnetSite
 				+ "User name <input type=\"text\" name=\"UserName\"> Password <input type=\"password\" name=\"Password\">"
 				+ " <input type=\"submit\" name=\"submit\" value=\"Log In\"></form>");
 			if (sPath == "/services/")
-				sPage = Page("Claimsnet.com - Home", "<a href=\"/services/login.asp\">Log In</a>");
+				sPage = Page("Claimsnet.com - Home", "<img src=\"/images/logo.gif\" alt=\"Claimsnet.com\"><a href=\"/services/login.asp\">Log In</a>");
 			else if (sPath == "/services/login.asp" && nvcFields["UserName"] == sUsername && nvcFields["Password"] == sPassword)
 			{
 				hlrResponse.AppendHeader("Set-Cookie", "session=" + sSession + "; path=/");
@@ -85,21 +85,21 @@ namespace ClaimsnetSite
 				Console.WriteLine("Log-in page for " + sPath);
 			else if (sPath == "/services/navigation.asp")
 				sPage = Page(SERVICES_TITLE, "<script>function selectTab(sTab) {} function LockLinkIE4(sClass, sId) {}"
-					+ " function GoTo(sUrl) { top.frames['display'].location = sUrl; }</script>"
+					+ " function GoTo(sUrl) { top.frames['display'].location = sUrl; }</script><div class=\"NavTabs\">"
 					+ "<a href=\"javascript:selectTab('Tab_Processing_Center_d');GoTo('/services/display.asp?bottom=pc/splash.asp');\">Processing Center</a>"
-					+ "<div id=\"Tab_Processing_Center_Links\"><table><tbody><tr><td onclick=\"javascript:LockLinkIE4('NavSubLinkLocked','k1');"
+					+ "<div id=\"Tab_Processing_Center_Links\"><table><tbody><tr><td class=\"NavSpacer\"></td><td onclick=\"javascript:LockLinkIE4('NavSubLinkLocked','k1');"
 					+ "GoTo('/services/pc/claims/check_claims.asp?PracticeType=H','100')\">Professional Claims</td></tr></tbody></table></div>"
 					+ "<a href=\"javascript:selectTab('Tab_Message_Center_d');GoTo('/services/display.asp?bottom=mc/splash.asp');\">Message Center</a>"
 					+ "<div id=\"Tab_Message_Center_Links\"><table><tbody><tr><td onclick=\"javascript:LockLinkIE4('NavLinkLocked','l2');"
 					+ "GoTo('/services/display.asp?bottom=%2Fservices%2Fmc%2FMessageCenter%2Easp%3FintMsgType%3D1%26title%3DA%26Init%3DTrue','100')\">"
-					+ "Audit Reports</td></tr></tbody></table></div>");
+					+ "Audit Reports</td></tr></tbody></table></div></div>");
 			else if (sPath == "/services/display.asp")
 				sPage = Frameset("<frame name=\"bottom\" src=\"" + nvcFields["bottom"] + "\">");
 			else if (sPath.EndsWith("splash.asp"))
 				sPage = Page(SERVICES_TITLE, "Welcome to Claimsnet.com");
 			else if (sPath == "/services/pc/claims/check_claims.asp")
 				sPage = Page(SERVICES_TITLE, "<form method=\"post\" action=\"claim_upload.asp\">Select Your Practice Management System"
-					+ " <select name=\"PMSChoice\"><option value=\"0\">UNKNOWN (PMS NOT FOUND) (0)</option></select>"
+					+ " <select name=\"PMSChoice\"><option value=\"\"></option><option value=\"0\">UNKNOWN (PMS NOT FOUND) (0)</option></select>"
 					+ " <input type=\"submit\" name=\"btnSubmit\" value=\"Submit\"></form>");
 			else if (sPath == "/services/pc/claims/claim_upload.asp")
 				sPage = Page(SERVICES_TITLE, StoreClaimFile(nvcFields) + "<form method=\"post\" enctype=\"multipart/form-data\" action=\"claim_upload.asp\">"
@@ -139,7 +139,7 @@ namespace ClaimsnetSite
 			string sTrackingNumber = (1001 + Directory.GetFiles(sClaims).Length).ToString();
 			File.WriteAllBytes(Path.Combine(sClaims, sTrackingNumber), LATIN1.GetBytes(nvcFields["trxfile"]));
 			Console.WriteLine("Claim file '" + nvcFields["trxfile.filename"] + "' stored as " + sTrackingNumber);
-			return "<table><tr><td>We have received your claim file and it is being processed."
+			return "<table><tr><td><img src=\"/images/check.gif\"></td><td>We have received your claim file and it is being processed."
 				+ " Your tracking number is <b>" + sTrackingNumber + "</b></td></tr></table>";
 		}
 		/// <summary>
@@ -182,7 +182,7 @@ namespace ClaimsnetSite
 				+ "Rows/page <input type=\"text\" name=\"txtPageRows\" value=\"" + iRows + "\">"
 				+ " From <input type=\"text\" name=\"dtmDateFrom\"> Thru <input type=\"text\" name=\"dtmDateThru\">"
 				+ " <input type=\"submit\" name=\"button6\" value=\"Set Dates\"> <input type=\"submit\" name=\"button1\" value=\"View Deleted Files\">"
-				+ "</form><table>" + sbRows + "</table>");
+				+ "</form><table><tr><td><a href=\"/services/mc/MessageCenter.asp\"><img src=\"/images/refresh.gif\" alt=\"Refresh\"></a></td></tr>" + sbRows + "</table>");
 		}
 		/// <summary>
 		/// Query and form fields; a file's content is read as Latin-1 text, its name stands under "name.filename"

@@ -75,8 +75,16 @@ namespace SHDocVw
 			this.hwWindow = hwWindow;
 		}
 		public string tagName { get { return hnNode.Name.ToUpper(); } }
-		public string id { get { return hnNode.GetAttributeValue("id", ""); } }
-		public string innerText { get { return HtmlEntity.DeEntitize(hnNode.InnerText); } }
+		// as through IE's COM interface, an empty id or text comes back null
+		public string id { get { return hnNode.GetAttributeValue("id", null); } }
+		public string innerText
+		{
+			get
+			{
+				string sText = HtmlEntity.DeEntitize(hnNode.InnerText);
+				return sText == "" ? null : sText;
+			}
+		}
 		public string outerHTML { get { return hnNode.OuterHtml; } }
 		public object children { get { return new ElementCollection(hnNode.ChildNodes, hwWindow); } }
 		public object all { get { return new ElementCollection(hnNode.Descendants(), hwWindow); } }

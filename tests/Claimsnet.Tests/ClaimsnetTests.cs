@@ -58,12 +58,13 @@ namespace WebEcs.Tests
 			File.WriteAllText(Path.Combine(sFolder, "site", "a.txt"), "report a");
 			File.WriteAllText(Path.Combine(sFolder, "site", "b.txt"), "report b");
 			File.WriteAllText(Path.Combine(sFolder, "site", "..."), "odd name");
+			File.WriteAllText(Path.Combine(sFolder, "site", "empty.txt"), "");
 			File.WriteAllText(Path.Combine(sFolder, "site", "Deleted", "gone.txt"), "report gone");
 			File.WriteAllText(Path.Combine(sFolder, "site", "old.txt"), "report old");
 			File.SetLastWriteTime(Path.Combine(sFolder, "site", "old.txt"), DateTime.Today.AddDays(-30));
 			RunAgent("secret", "<TransmitMode>2</TransmitMode><FileType>txt</FileType><DownloadFrom>"
 				+ DateTime.Today.AddDays(-1).ToString("MM/dd/yyyy") + "</DownloadFrom><DownloadThru>" + DateTime.Today.ToString("MM/dd/yyyy") + "</DownloadThru>");
-			Assert.Equal(new[] { "a.txt", "b.txt", "gone.txt" }, Directory.GetFiles(Path.Combine(sFolder, "down")).Select(Path.GetFileName).OrderBy(s => s));
+			Assert.Equal(new[] { "a.txt", "b.txt", "empty.txt", "gone.txt" }, Directory.GetFiles(Path.Combine(sFolder, "down")).Select(Path.GetFileName).OrderBy(s => s));
 			Assert.Equal("report a", Read("down/a.txt"));
 			Assert.Equal("report gone", Read("down/gone.txt"));
 		}
@@ -108,7 +109,7 @@ namespace WebEcs.Tests
 		public void BelowIe9DownloadsTheReportsInRangeAndDeletesThem()
 		{
 			RunDownload();
-			Assert.Equal(new[] { "a.txt", "b.txt", "gone.txt" }, Directory.GetFiles(Path.Combine(sFolder, "site", "Deleted")).Select(Path.GetFileName).OrderBy(s => s));
+			Assert.Equal(new[] { "a.txt", "b.txt", "empty.txt", "gone.txt" }, Directory.GetFiles(Path.Combine(sFolder, "site", "Deleted")).Select(Path.GetFileName).OrderBy(s => s));
 		}
 
 		[Fact]

@@ -511,7 +511,7 @@ namespace WebEcs
 			foreach (IHTMLElement ih in hecCollection) 
 			{
 				//find div with specific id
-				if (ih.tagName.ToUpper().Equals("DIV") && ih.id.Equals(sDivId))
+				if (ih.tagName.ToUpper().Equals("DIV") && sDivId.Equals(ih.id))
 				{
 					IHTMLElementCollection hecDivCollection = (IHTMLElementCollection)ih.children;
 					//find table within div
@@ -538,7 +538,7 @@ namespace WebEcs
 											//find td within tr
 											foreach (IHTMLElement ihTableData in hecTableRowCollection) 
 											{
-												if (ihTableData.tagName.ToUpper().Equals("TD") && ihTableData.innerText.IndexOf(sText) >= 0)
+												if (ihTableData.tagName.ToUpper().Equals("TD") && (ihTableData.innerText ?? "").IndexOf(sText) >= 0)
 												{
 													string sButtonHTML = ihTableData.outerHTML;
 													WriteCaptureLogMessage("Found button '" + sButtonHTML + "', clicking it",0);
