@@ -10,7 +10,6 @@ namespace WebEcs.AutoDialog
 	public class AutoIePopUp
 	{
 		private static readonly string[] POPUP_TITLES = { "Message from webpage", "Windows Internet Explorer", "Security Alert" };
-		private const uint WM_CLOSE = 0x0010;
 		private WebEcsBase webEcsBase;
 
 		public AutoIePopUp(WebEcsBase webEcsBase, IeDriver ieDriver)
@@ -30,7 +29,7 @@ namespace WebEcs.AutoDialog
 					if (hWnd != IntPtr.Zero)
 					{
 						webEcsBase.WriteCaptureFile("Closing IE pop-up '" + sTitle + "'", 0);
-						WebEcsBase.PostMessage(hWnd, WM_CLOSE, 0, 0);
+						WebEcsBase.PostMessage(hWnd, WebEcsBase.WM_CLOSE, 0, 0);
 					}
 				}
 				Thread.Sleep(1000);

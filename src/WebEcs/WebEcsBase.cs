@@ -20,7 +20,7 @@ namespace WebEcs
 		private const string IE_CANNOT_DISPLAY_TITLE = "Internet Explorer cannot display the webpage";
 		private const string IE_CERTIFICATE_ERROR_TITLE = "Certificate Error: Navigation Blocked";
 		private const string IE_CERTIFICATE_CONTINUE_LINK = "Continue to this website (not recommended).";
-		private const uint WM_CLOSE = 0x0010;
+		public const uint WM_CLOSE = 0x0010;
 		public const string WEB_ECS_TRACKING_NUMBER = "TrackingNumber";
 
 		public string sUsername = "";
