@@ -21,7 +21,7 @@ namespace WebEcs
 		[STAThread]
 		static void Main(string[] args) 
 		{
-			ClaimsnetMain claimsnetMain = new ClaimsnetMain();
+			new ClaimsnetMain();
 		}
 		/// <summary>
 		/// Constructor
