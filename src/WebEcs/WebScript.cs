@@ -67,7 +67,7 @@ namespace WebEcs
 		public string sNavigationFrameName = "navigation";
 		public string sUploadPageUrl = "https://www.claimsnet.com/services/PC/Claims/claim_upload.asp";
 		public string sProcessingCenterJavaScript = "javascript:selectTab('Tab_Processing_Center_d');GoTo('/services/display.asp?bottom=pc/splash.asp');";
-		public string sSubmitClaimsPageJavascript = "javascript:LockLinkIE4('NavSubLinkLocked','k1');GoTo('/services/pc/claims/check_claims.asp?PracticeType=H','100')";
+		public string sSubmitClaimsPageJavaScript = "javascript:LockLinkIE4('NavSubLinkLocked','k1');GoTo('/services/pc/claims/check_claims.asp?PracticeType=H','100')";
 		public string sProcessingCenterDivId ="Tab_Processing_Center_Links";
 		public string sSubmitClaimsPageText = "Professional Claims";
 		public string sSelectPmsMessage = "Select Your Practice Management System";
@@ -219,7 +219,7 @@ namespace WebEcs
 			if ( xtrReader.Name == SUBMIT_CLAIMS_PAGE_JAVASCRIPT )
 			{
 				xtrReader.Read();
-				sSubmitClaimsPageJavascript = xtrReader.ReadString();
+				sSubmitClaimsPageJavaScript = xtrReader.ReadString();
 			}
 
 			if ( xtrReader.Name == PROCESSING_CENTER_DIV_ID )

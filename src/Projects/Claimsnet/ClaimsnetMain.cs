@@ -180,10 +180,10 @@ namespace WebEcs
 					webScript.sProcessingCenterJavaScript,true);
 				Thread.Sleep(1000);
 
-				WriteActivityFile("Executing JavaScript '" + webScript.sSubmitClaimsPageJavascript 
+				WriteActivityFile("Executing JavaScript '" + webScript.sSubmitClaimsPageJavaScript 
 					+ "' in frame '" + webScript.sNavigationFrameName 
 					+ "' to navigate to file upload page");
-				WriteCaptureFile("Executing JavaScript '" + webScript.sSubmitClaimsPageJavascript
+				WriteCaptureFile("Executing JavaScript '" + webScript.sSubmitClaimsPageJavaScript
 					+ "' in frame '" + webScript.sNavigationFrameName 
 					+ "' to navigate to file upload page",0);					
 				ieDriver.ClickUnknownButtonWithValueInTableDataInFrame(
@@ -447,10 +447,10 @@ namespace WebEcs
 				{
 					ieDriver.NavigateToUrl(fdFile.FileDownloadLink,true);
 					Thread.Sleep(1000);
-					AutoDialog.AutoFileDownload autFileDownload =
+					AutoDialog.AutoFileDownload autoFileDownload =
 						new AutoDialog.AutoFileDownload(this,
 						webScript.sDownloadDirectory, sFilename);
-					if (autFileDownload.FileDownloaded)
+					if (autoFileDownload.FileDownloaded)
 					{
 						WriteActivityFile("ECS report file '" + sFilename + "' downloaded");
 						iFilesDownloaded = iFilesDownloaded + 1;
